@@ -8,7 +8,6 @@ using System.Data;
 using System.Collections;
 using COSystemLib.Ado;
 using HumanResourceLib;
-using HumanResourceLib.Model;
 using System.Web;
 
 namespace HumanResourceLib.Salary

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Data;
 using COSystemLib;
 using COSystemLib.Base;
+using COSystemLib.Ado;
 
 namespace HumanResourceLib.Salary
 {
