@@ -47,8 +47,8 @@ CREATE PROCEDURE HR_Salary_Migration
 AS
 DECLARE @Sql nvarchar(4000)
 SET @Sql=N'INSERT INTO HR_SalaryMonthAdditional(MigrationID,ID,UserID,SalaryMonth,PayMonth,AdditionalSetID,AdditionalValue)
-SELECT @MigrationID,ID,UserID,SalaryMonth,PayMonth,AdditionalSetID,AdditionalValue FROM '+@SDBName+N'..HR_SalaryMonthAdditional WHERE SalaryMonth<@MigrationDate
-DELETE FROM '+@SDBName+N'..HR_SalaryMonthAdditional WHERE SalaryMonth<@MigrationDate
+SELECT @MigrationID,ID,UserID,SalaryMonth,PayMonth,AdditionalSetID,AdditionalValue FROM '+@SDBName+N'..HR_SalaryMonthAdditional WHERE SalaryMonth+''-01''<@MigrationDate
+DELETE FROM '+@SDBName+N'..HR_SalaryMonthAdditional WHERE SalaryMonth+''-01''<@MigrationDate
 UPDATE '+@SDBName+N'..HR_MigrationDataDetail SET Sattus=2 WHERE ID=@MigrationID'
 EXEC sp_executesql @Sql,N'@MigrationID bigint,@MigrationDate varchar(20)',@MigrationID=@MigrationID,@MigrationDate=@MigrationDate
 GO

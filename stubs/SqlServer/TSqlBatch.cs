@@ -262,6 +262,7 @@ namespace System.Data.SqlClient
         {
             SqliteCommand cmd = connection.Sqlite.CreateCommand();
             cmd.CommandText = Translate(s, cmd);
+            System.IO.File.AppendAllText("/tmp/sql.log", cmd.CommandText + "\n");
             return cmd;
         }
 
@@ -279,7 +280,7 @@ namespace System.Data.SqlClient
                 else if (Is(k, "dbo") && next.Text == ".")
                     j++;
                 else if (k.Kind == 'w' && next.Text == "." && j + 2 < s.Count && s[j + 2].Text == ".")
-                    sql.Append(connection.Schema(k.Text)); // Name..Table: the next dot stays
+                    sql.Append(connection.Schema(k.Text)).Append(s[j += 2].Text); // Name..Table -> [Name].
                 else if (j == 1 && Is(k, "TOP"))
                     limit = s[++j].Text;
                 else if (Is(k, "CONVERT"))
