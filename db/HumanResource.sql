@@ -6,7 +6,8 @@ CREATE TABLE System_Department(
     DepartmentID bigint IDENTITY(1,1) PRIMARY KEY,
     DepartmentName nvarchar(100),
     AncestorName nvarchar(500),
-    OrderStr varchar(100)
+    OrderStr varchar(100),
+    OrderID int
 )
 CREATE TABLE System_Users(
     UserID bigint IDENTITY(1,1) PRIMARY KEY,

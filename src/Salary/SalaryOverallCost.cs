@@ -230,7 +230,7 @@ Delete From HR_SalaryOverallCost Where ID=@OverallCostID
 Select @OverallCostName=OverallCostName From HR_SalaryOverallCost Where ID=@OverallCostID 
 if(@OldOverallCostName Is Not Null) AND exists( 
 	select 1 from sysobjects a left join sysColumns b on a.id=b.id 
-	where a.name='HR_SalaryTotalOverallCost' and b.name=@OldOverallCostName  
+	where a.name='HR_SalaryTotalOverallCost' and 'HR_SalaryTotalOverallCost.['+b.name+']'=@OldOverallCostName and b.name<>@OverallCostName  
 ) 
 Begin 
   EXEC  sp_rename   @OldOverallCostName,   @OverallCostName,   'COLUMN '  End 

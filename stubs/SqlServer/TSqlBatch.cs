@@ -262,7 +262,6 @@ namespace System.Data.SqlClient
         {
             SqliteCommand cmd = connection.Sqlite.CreateCommand();
             cmd.CommandText = Translate(s, cmd);
-            System.IO.File.AppendAllText("/tmp/sql.log", cmd.CommandText + "\n");
             return cmd;
         }
 
