@@ -16,7 +16,7 @@ namespace System.Data.SqlClient
 
         static readonly HashSet<string> Starters = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "BEGIN", "END", "EXEC", "EXECUTE", "CREATE", "ALTER"
+            "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "BEGIN", "END", "EXEC", "CREATE", "ALTER"
         };
 
         static readonly Dictionary<string, string> Words = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -157,7 +157,6 @@ namespace System.Data.SqlClient
                     Query(s);
                     break;
                 case "EXEC":
-                case "EXECUTE":
                     Exec(s);
                     break;
                 case "UPDATE" when IndexAt0(s, "FROM", 0, s.Count) < s.Count:
@@ -363,7 +362,7 @@ namespace System.Data.SqlClient
                 }
                 else if (c == '@' || c == '_' || char.IsLetter(c))
                 {
-                    for (i++; i < sql.Length && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '@'); i++) { }
+                    for (i++; i < sql.Length && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_'); i++) { }
                     tokens.Add(new Token(c == '@' ? 'v' : 'w', sql[start..i]));
                 }
                 else if (char.IsDigit(c))

@@ -29,7 +29,7 @@ namespace HumanResourceLib.Tests
                 foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "db", name + ".sql")), @"^\s*GO\s*$", RegexOptions.Multiline))
                     Sql(batch, name);
             SystemUsers.UserID = 1;
-            SystemUsers.UserHostAddress = "10.0.0.8";
+            SystemUsers.UserHostAddress = "127.0.0.1";
             Sql(@"INSERT INTO System_Department(DepartmentName,AncestorName,OrderStr) VALUES(N'财务部',N'总部/财务部','01'),(N'人事部',N'总部/人事部','02')
 INSERT INTO System_Users(UserName,DepartmentID,Workdate,Business,Post,PostTitle,CertificateName,OAID) VALUES
  (N'张三',1,'2020-01-01','1','1',N'会计',N'身份证','A001'),(N'李四',2,'2021-01-01','1','1',N'专员',N'身份证','A002'),(N'王五',1,'2022-01-01','1','1',N'出纳',N'护照','A003')

@@ -73,7 +73,7 @@ INSERT INTO HR_SalaryMonthAdditional(MigrationID,ID,SalaryMonth) VALUES(1,1,'202
 
             var rows = Rows("SELECT * FROM System_EHR_OperationLog ORDER BY ID");
             Assert.Equal(new[] { "同步开始", "同步成功" }, Column(rows, "Summary"));
-            Assert.Equal(new[] { "1", "10.0.0.8", "7", "考勤" }, new[] { "UserID", "IP", "BusinessID", "TypeIDName" }.Select(c => rows.Rows[0][c].ToString()));
+            Assert.Equal(new[] { "1", "127.0.0.1", "7", "考勤" }, new[] { "UserID", "IP", "BusinessID", "TypeIDName" }.Select(c => rows.Rows[0][c].ToString()));
         }
 
         [Fact]
