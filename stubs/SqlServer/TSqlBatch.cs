@@ -291,8 +291,8 @@ namespace System.Data.SqlClient
                 }
                 else if (k.Kind == 'w' && Is(next, "IDENTITY"))
                 {
-                    sql.Append("INTEGER ");
-                    j = Close(s, j + 2);
+                    sql.Append("INTEGER PRIMARY KEY AUTOINCREMENT "); // every IDENTITY in db/ is its table's PRIMARY KEY
+                    j = Close(s, j + 2) + 2;
                 }
                 else
                 {

@@ -89,8 +89,14 @@ INSERT INTO HR_SalaryMonthAdditional(MigrationID,ID,SalaryMonth) VALUES(1,1,'202
             Assert.Equal(new[] { "员工生日提醒" }, Column(care.Query(new Hashtable { ["RemindName"] = "生日" }), "RemindName"));
             Assert.Equal(3, care.Query(new Hashtable()).Rows.Count);
 
+            Sql("INSERT INTO System_RemindUser_Number(RemindSetID,UserID,IsRemind) VALUES(3,1,0)");
             Assert.Equal(1, care.Delete("1, 3").Code);
             Assert.Equal(new[] { "2" }, Column(care.Query(""), "ID"));
+
+            // a new setting never takes the ID of a deleted one, nor its users' reminders
+            Assert.Equal(1, care.Add(new Hashtable { ["RemindName"] = "转正提醒" }).Code);
+            Assert.Equal(new[] { "2", "4" }, Column(care.Query(""), "ID"));
+            Assert.Empty(care.UserRemindQuery("1").Rows);
         }
 
         [Fact]
