@@ -135,7 +135,7 @@ namespace HumanResourceLib.Salary
             {
                 string sel = "select distinct C.UserID,C.UserName,'" + PublicFuction.CNullToDate(SalaryMonth, "yyyy-MM") + "' as SalaryMonth,D.DepartmentName,D.AncestorName,D.DepartmentID,  c.workdate,c.PostTitle,p1.ParamValueName as PostName,p2.ParamValueName as BusinessName   from  System_Users C  WITH(NOLOCK)  LEFT JOIN System_Department D WITH(NOLOCK) ON C.DepartmentID=D.DepartmentID  LEFT JOIN System_ParamValue p1 WITH(NOLOCK) ON c.post=p1.paramvalue and p1.ParamTypeID='30'  LEFT JOIN System_ParamValue p2 WITH(NOLOCK) ON c.Business=p2.paramvalue and p2.ParamTypeID='10400501'  where 1=1 ";
 
-                if (Condition != "")
+                if (Condition1 != "")
                 {
                     sel += Condition1;
                 }

@@ -183,10 +183,10 @@ if exists(
 	    where a.name='HR_SalaryTotalOverallCost' and b.name=@OverallCostName
  if(@name!='')
    begin 
-	    exec ('alter table HR_SalaryTotalOverallCost drop CONSTRAINT ['+ @name +']') 
+	    exec ('alter table HR_SalaryTotalOverallCost drop CONSTRAINT '+ QUOTENAME(@name)) 
    end  
 	exec ('alter table HR_SalaryTotalOverallCost  
-	drop column ['+@OverallCostName+']  ') 
+	drop column '+QUOTENAME(@OverallCostName)+'  ') 
 end 
 Delete From HR_SalaryUserOverallCost Where OverallCostID=@OverallCostID 
 Delete From HR_SalaryOverallCost Where ID=@OverallCostID 
@@ -218,7 +218,7 @@ Delete From HR_SalaryOverallCost Where ID=@OverallCostID
                 {
                     long _ID = PublicFuction.CNullToInt64(_ht["ID"]); _ht.Remove("ID");
                     _sql.Append("Select @OverallCostID=" + _ID + " \n");
-                    _sql.Append("Select @OldOverallCostName='HR_SalaryTotalOverallCost.['+OverallCostName+']' From HR_SalaryOverallCost Where ID=@OverallCostID \n");
+                    _sql.Append("Select @OldOverallCostName='HR_SalaryTotalOverallCost.'+QUOTENAME(OverallCostName) From HR_SalaryOverallCost Where ID=@OverallCostID \n");
                     _sql.Append(PublicFunction.GetUpdateSql(_ht, "HR_SalaryOverallCost", _ID));
                 }
                 else
@@ -230,7 +230,7 @@ Delete From HR_SalaryOverallCost Where ID=@OverallCostID
 Select @OverallCostName=OverallCostName From HR_SalaryOverallCost Where ID=@OverallCostID 
 if(@OldOverallCostName Is Not Null) AND exists( 
 	select 1 from sysobjects a left join sysColumns b on a.id=b.id 
-	where a.name='HR_SalaryTotalOverallCost' and 'HR_SalaryTotalOverallCost.['+b.name+']'=@OldOverallCostName and b.name<>@OverallCostName  
+	where a.name='HR_SalaryTotalOverallCost' and 'HR_SalaryTotalOverallCost.'+QUOTENAME(b.name)=@OldOverallCostName and b.name<>@OverallCostName  
 ) 
 Begin 
   EXEC  sp_rename   @OldOverallCostName,   @OverallCostName,   'COLUMN '  End 
@@ -242,7 +242,7 @@ if Not exists(
 ) 
  begin 
 	exec ('alter table HR_SalaryTotalOverallCost  
-	add ['+@OverallCostName+'] Money default(0)  ') 
+	add '+QUOTENAME(@OverallCostName)+' Money default(0)  ') 
 end 
 end 
 ");             //新增列名

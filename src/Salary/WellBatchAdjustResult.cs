@@ -266,7 +266,7 @@ namespace HumanResourceLib.Salary
             {
                 sSql += " AND TaskID='" + SqlSafe(TaskID) + "' ";
             }
-            else if (GUID != "")
+            if ((TaskID == "" || TaskID == "0") && GUID != "")
             {
                 sSql += " AND GUID='" + SqlSafe(GUID) + "' ";
             }

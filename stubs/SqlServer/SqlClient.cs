@@ -26,6 +26,7 @@ namespace System.Data.SqlClient
             Sqlite = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = Path.Combine(folder, catalog + ".db"), Pooling = false }.ToString());
             Sqlite.Open();
             Sqlite.CreateFunction("getdate", () => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+            Sqlite.CreateFunction("quotename", (string name) => name == null ? null : "[" + name.Replace("]", "]]") + "]");
             attached.Clear();
         }
 

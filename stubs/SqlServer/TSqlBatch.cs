@@ -228,7 +228,7 @@ namespace System.Data.SqlClient
             if (Is(s[1], "sp_rename"))
             {
                 string[] column = ((string)Eval(args[0])).Split('.', 2);
-                Sqlite("ALTER TABLE [" + column[0] + "] RENAME COLUMN [" + column[1].Trim('[', ']') + "] TO [" + Eval(args[1]) + "]", null, null);
+                Sqlite("ALTER TABLE [" + column[0] + "] RENAME COLUMN " + Quote(column[1][1..^1]) + " TO " + Quote((string)Eval(args[1])), null, null);
             }
             else if (Is(s[1], "sp_executesql"))
             {
@@ -301,6 +301,9 @@ namespace System.Data.SqlClient
                         case 's':
                             sql.Append('\'').Append(k.Text.Replace("'", "''")).Append('\'');
                             break;
+                        case 'b':
+                            sql.Append(Quote(k.Text[1..^1]));
+                            break;
                         case 'v':
                             string name = Known(k.Text).ToLowerInvariant();
                             if (!cmd.Parameters.Contains(name))
@@ -357,7 +360,7 @@ namespace System.Data.SqlClient
                 }
                 else if (c == '[')
                 {
-                    i = sql.IndexOf(']', i) + 1;
+                    for (i++; i < sql.Length && (sql[i] != ']' || At(sql, ++i) == ']'); i++) { } // ]] is a ] inside the name
                     tokens.Add(new Token('b', sql[start..i]));
                 }
                 else if (c == '@' || c == '_' || char.IsLetter(c))
@@ -380,6 +383,9 @@ namespace System.Data.SqlClient
         }
 
         static char At(string s, int i) => i < s.Length ? s[i] : '\0';
+
+        /// <summary>A name as SQLite quotes it: [a]]b] reads a]b, which SQLite's [...] cannot hold.</summary>
+        static string Quote(string name) => "\"" + name.Replace("]]", "]").Replace("\"", "\"\"") + "\"";
 
         static bool Is(Token t, string word) => t.Kind == 'w' && string.Equals(t.Text, word, StringComparison.OrdinalIgnoreCase);
 

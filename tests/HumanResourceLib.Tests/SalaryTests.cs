@@ -75,6 +75,12 @@ INSERT INTO HR_SalaryMonthAdditional(UserID,SalaryMonth,PayMonth,AdditionalSetID
             Assert.Equal(1, cost.Del(3).Code);
             Assert.Equal(new[] { "养老保险", "公积金" }, Columns().Skip(8));
             Assert.Equal(2, cost.QueryAllOverallCost("").Rows.Count);
+
+            Assert.Equal(1, cost.Save("OverallCostNameη补贴[一]ξOrderIDη4ξStatusη1").Code);
+            Assert.Equal(1, cost.Save("IDη4ξOverallCostNameη补贴[二]ξOrderIDη4ξStatusη1").Code);
+            Assert.Equal(new[] { "养老保险", "公积金", "补贴[二]" }, Columns().Skip(8));
+            Assert.Equal(1, cost.Del(4).Code);
+            Assert.Equal(new[] { "养老保险", "公积金" }, Columns().Skip(8));
         }
 
         string[] Columns() => Rows("SELECT * FROM HR_SalaryTotalOverallCost").Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();

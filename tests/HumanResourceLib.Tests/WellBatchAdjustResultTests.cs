@@ -78,6 +78,11 @@ namespace HumanResourceLib.Tests
             Assert.Equal(new[] { "9", "8" }, Column(Rows("SELECT TaskID FROM HR_SalaryUserWellFill ORDER BY ID"), "TaskID"));
             Assert.Equal(1, result.Delete("", "g9").Code);
             Assert.Equal(new[] { "8" }, Column(Rows("SELECT TaskID FROM HR_SalaryUserWellFill"), "TaskID"));
+
+            Stage("g5", 1, 1, 100); Stage("g6", 2, 1, 200);
+            result.SaveAll("0", "g5"); result.SaveAll("0", "g6");
+            Assert.Equal(1, result.Delete("0", "g5").Code);
+            Assert.Equal(new[] { "8:g8", "0:g6" }, Column(Rows("SELECT TaskID+':'+GUID AS V FROM HR_SalaryUserWellFill ORDER BY ID"), "V"));
         }
     }
 }
