@@ -33,11 +33,11 @@ namespace HumanResourceLib.Association
             }
         }
 
-        public string GetNewsListByKindId(string kindCode)
+        public string GetNewsListByKindId(string kindId)
         {
             // Newest publish date first; on equal dates, rows with null TopPoint or OrderID sort
             // as 0, ahead of positive values.
-            string querySql = "select KindId,ResourceId,Title,URL from WEB_Resource where KindId in (select KindId from WEB_ResourceKind where KindId='" + EscapeSql(kindCode) + "') order by PublicDate desc,ISNULL(TopPoint,0) asc,ISNULL(OrderID,0) asc";
+            string querySql = "select KindId,ResourceId,Title,URL from WEB_Resource where KindId in (select KindId from WEB_ResourceKind where KindId='" + EscapeSql(kindId) + "') order by PublicDate desc,ISNULL(TopPoint,0) asc,ISNULL(OrderID,0) asc";
 
             DataTable res = new DataTable();
             DataSource.Query(querySql, null, res);

@@ -159,9 +159,9 @@ namespace HumanResourceLib.Salary
  ) T 
 ";
             var sOrderBy = " T.ID ";
-            int totalRows = 0;
+            int resulttype = 0;
             System.Data.DataTable dt = new System.Data.DataTable();
-            DataSource.Query_Page(sTables, sColumns, sOrderBy, "", PageSize, PageIndex, totalRows, out dt);
+            DataSource.Query_Page(sTables, sColumns, sOrderBy, "", PageSize, PageIndex, resulttype, out dt);
             return dt;
         }
 
@@ -208,9 +208,9 @@ namespace HumanResourceLib.Salary
  ) T 
 ";
             var sOrderBy = " T.ID ";
-            int totalRows = 0;
+            int resulttype = 0;
             System.Data.DataTable dt = new System.Data.DataTable();
-            DataSource.Query_Page(sTables, sColumns, sOrderBy, "", PageSize, PageIndex, totalRows, out dt);
+            DataSource.Query_Page(sTables, sColumns, sOrderBy, "", PageSize, PageIndex, resulttype, out dt);
             return dt;
         }
 

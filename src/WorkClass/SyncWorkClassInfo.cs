@@ -203,11 +203,11 @@ namespace HumanResourceLib.WorkClass
         /// </summary>
         /// <param name="Summary"></param>
         /// <param name="codeval"></param>
-        /// <param name="AiditID"></param>
-        private ReturnCode InsertJobLog(string Summary, int codeval, string AiditID)
+        /// <param name="AuditID"></param>
+        private ReturnCode InsertJobLog(string Summary, int codeval, string AuditID)
         {
             ReturnCode returnCode = new ReturnCode();
-            new WorkCheckAudit().InsertLog(Summary, AiditID, codeval);
+            new WorkCheckAudit().InsertLog(Summary, AuditID, codeval);
             returnCode.Code = codeval;
             returnCode.Summary = Summary;
             return returnCode;
