@@ -111,7 +111,7 @@ namespace HumanResourceLib.HumanInfo
             DataTable dt = new DataTable();
 
             result.Code = 100;
-            Task<ReturnCode> task = Task.Factory.StartNew(() => new Database().RunProc(cnn, "HR_WorkCheck_Migration", pl, dt));
+            Task.Factory.StartNew(() => new Database().RunProc(cnn, "HR_WorkCheck_Migration", pl, dt));
            
             return result;
         }
@@ -137,7 +137,7 @@ namespace HumanResourceLib.HumanInfo
             DataTable dt = new DataTable();
 
             result.Code = 100;
-            Task<ReturnCode> task = Task.Factory.StartNew(() => new Database().RunProc(cnn, "HR_Salary_Migration", pl, dt));
+            Task.Factory.StartNew(() => new Database().RunProc(cnn, "HR_Salary_Migration", pl, dt));
             return result;
         }
 
@@ -162,7 +162,7 @@ namespace HumanResourceLib.HumanInfo
             DataTable dt = new DataTable();
 
             result.Code = 100;
-            Task<ReturnCode> task = Task.Factory.StartNew(() => new Database().RunProc(cnn, "HR_Migration_Del", pl, dt));
+            Task.Factory.StartNew(() => new Database().RunProc(cnn, "HR_Migration_Del", pl, dt));
             return result;
         }
 
